@@ -7,6 +7,7 @@
  */
 using FistVR;
 using UnityEngine;
+using ModularWorkshop;
 
 /// <summary>
 /// Binds an FVRFireArmReloadTriggerWell to its parent firearm or attachment.

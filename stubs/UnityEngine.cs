@@ -129,6 +129,7 @@ namespace UnityEngine
                     }
                 }
             }
+            copy.name += "(Clone)";
             copy.transform.parent = null;
             copy.transform.position = position;
             copy.transform.rotation = rotation;

@@ -214,10 +214,10 @@ namespace UnityEngine
         {
             if (destroyed) return;
             if (activeInHierarchy) Propagate(false);
+            destroyed = true;
+            foreach (Component c in components) c.destroyed = true;
             foreach (Transform child in transform.children.ToList()) child.gameObject.DestroyNow();
             transform.parent?.children.Remove(transform);
-            foreach (Component c in components) c.destroyed = true;
-            destroyed = true;
             Engine.Objects.Remove(this);
         }
     }

@@ -1,10 +1,11 @@
 /*
- * Holds a firearm's handling sounds fixed to those of the audio set it started with. In Awake,
- * bolt, breach, handle, safety, top cover, stock, bipod and belt sounds are copied from the
- * initial set into a newly created FVRFirearmAudioSet. Every LateUpdate copies them onto whatever
- * set the firearm is using then. Fields not copied, such as magazine in and out, keep the active
- * set's values, so swapping the whole set changes only those. The copy writes into the active set
- * object itself, so anything else referencing that same set sees the changed sounds too.
+ * Holds a firearm's handling sounds fixed to those of the audio set it started with. In Awake, or
+ * on the first frame it has a set if it had none then, bolt, breach, handle, safety, top cover,
+ * stock, bipod and belt sounds are copied from the initial set into a newly created
+ * FVRFirearmAudioSet. Every LateUpdate copies them onto whatever set the firearm is using then.
+ * Fields not copied, such as magazine in and out, keep the active set's values, so swapping the
+ * whole set changes only those. The copy writes into the active set object itself, so anything
+ * else referencing that same set sees the changed sounds too.
  */
 using UnityEngine;
 using FistVR;
@@ -43,6 +44,13 @@ public class AudioConsistencyEnforcer : MonoBehaviour
 
 		FVRFirearmAudioSet activeAudioSet = _firearm.AudioClipSet;
 		if (activeAudioSet == null) return;
+
+		if (BaseHandlingAudioProfile == null)
+		{
+			// A firearm with no set in Awake takes its first set as the initial one.
+			BaseHandlingAudioProfile = ScriptableObject.CreateInstance<FVRFirearmAudioSet>();
+			SaveBaseHandlingAudio(activeAudioSet);
+		}
 
 		// Track the active profile if the firearm swapped audio sets
 		if (activeAudioSet != _lastAudioClipSet)

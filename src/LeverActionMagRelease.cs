@@ -1,8 +1,9 @@
 /*
  * Makes a button on a lever-action firearm work as a magazine release. A simple interaction, or a
  * trigger, touchpad or A/X press while a hand interacts with it, ejects the loaded magazine and
- * puts it straight into that hand. While any of those inputs is held, the button geometry sits in
- * its pressed pose, and it returns to the unpressed pose on release.
+ * puts it straight into that hand. While any of those inputs is held and the hand still interacts
+ * with it, the button geometry sits in its pressed pose, and it returns to the unpressed pose on
+ * release.
  */
 using FistVR;
 using UnityEngine;
@@ -28,14 +29,16 @@ public class LeverActionMagRelease : FVRInteractiveObject
         base.UpdateInteraction(hand);
 
         // trigger is true only on the frame an input goes down, so one press ejects once, while
-        // held stays true for as long as an input is held.
+        // held stays true for as long as an input is held and the hand still interacts with this,
+        // which it no longer does once a release has put the magazine in it.
         bool trigger = hand.Input.TriggerDown || hand.Input.TouchpadDown || hand.Input.AXButtonDown;
-        bool held = hand.Input.TriggerPressed || hand.Input.TouchpadPressed || hand.Input.AXButtonPressed;
 
         if (trigger)
         {
             TryReleaseMag(hand);
         }
+
+        bool held = hand.CurrentInteractable == this && (hand.Input.TriggerPressed || hand.Input.TouchpadPressed || hand.Input.AXButtonPressed);
 
         if (MagazineReleaseButton != null)
         {

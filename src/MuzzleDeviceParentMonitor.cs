@@ -1,8 +1,8 @@
 /*
  * Stops the attachment mount this muzzle device sits under from parenting to it. Each frame, while
  * DisableParentBehavior is set, it finds the nearest FVRFireArmAttachmentMount among its parents
- * if none is cached yet, and when that mount's ParentToThis flag is on, it clears the flag while
- * holding the device's world position and rotation fixed.
+ * if none is cached or the device has left the cached one, and when that mount's ParentToThis
+ * flag is on, it clears the flag while holding the device's world position and rotation fixed.
  */
 using FistVR;
 using UnityEngine;
@@ -25,8 +25,8 @@ public class MuzzleDeviceParentMonitor : MuzzleDevice
         // Check if parenting behavior is disabled
         if (!DisableParentBehavior) return;
 
-        // If we don't have a monitored mount, try to find one
-        if (monitoredAttachmentMount == null)
+        // If we don't have a monitored mount, or the device has left it, try to find one
+        if (monitoredAttachmentMount == null || !transform.IsChildOf(monitoredAttachmentMount.transform))
         {
             // The lookup repeats every frame until a mount turns up in the parent chain.
             FindAttachmentMount();

@@ -356,6 +356,8 @@ namespace UnityEngine
 
         public Transform GetChild(int index) { return children[index]; }
 
+        public bool IsChildOf(Transform other) { return this == other || (parent != null && parent.IsChildOf(other)); }
+
         /// <summary>
         /// Keeps the world pose, as Unity does by default.
         /// </summary>

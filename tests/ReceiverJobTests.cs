@@ -25,6 +25,24 @@ public class ReceiverJobTests
     }
 
     [Fact]
+    public void AudioEnforcerTakesFirstSetWhenNoneAtAwake()
+    {
+        GameObject go = Host.Make("Rifle");
+        FVRFireArm gun = go.AddComponent<FVRFireArm>();
+        go.AddComponent<AudioConsistencyEnforcer>();
+        go.SetActive(true);
+
+        var initialBolt = new AudioEvent();
+        gun.AudioClipSet = new FVRFirearmAudioSet { BoltRelease = initialBolt };
+        Host.Frames(1);
+        var swapped = new FVRFirearmAudioSet { BoltRelease = new AudioEvent() };
+        gun.AudioClipSet = swapped;
+        Host.Frames(1);
+
+        Assert.Same(initialBolt, swapped.BoltRelease);
+    }
+
+    [Fact]
     public void StateTrackerSnapshotsReceiver()
     {
         GameObject go = Host.Make("Receiver");
@@ -149,5 +167,14 @@ public class ReceiverJobTests
         Assert.False(mount.ParentToThis);
         Assert.Equal(0f, Vector3.Distance(before, device.transform.position), 4);
         Assert.Equal(1.5f, device.transform.position.x, 4);
+
+        GameObject otherGo = Host.Make("OtherMount");
+        var other = otherGo.AddComponent<FVRFireArmAttachmentMount>();
+        other.ParentToThis = true;
+        otherGo.SetActive(true);
+        device.transform.SetParent(otherGo.transform);
+        Host.Frames(1);
+
+        Assert.False(other.ParentToThis);
     }
 }

@@ -5,11 +5,9 @@
  * editor context-menu action takes over another Suppressor on the same object: it points that
  * one's mounts and attachment links at this component, then copies component data between the two.
  */
-using System;
 using System.Linq;
 using UnityEngine;
 using FistVR;
-using System.Xml.Serialization;
 using OpenScripts2;
 public class SuppressorAddSound : Suppressor
 {
@@ -21,7 +19,6 @@ public class SuppressorAddSound : Suppressor
 
     public override void OnShot(FVRFireArm f, FVRTailSoundClass tailClass)
     {
-        FVRFirearmAudioSet AudioClipSet = f.AudioClipSet;
         if (PlaysTail)
         {
             f.PlayShotTail(FVRTailSoundClass.Suppressed, FVRSoundEnvironment.Reverb_detailed, 1);
@@ -41,7 +38,6 @@ public class SuppressorAddSound : Suppressor
 
     public override void OnShot(AttachableFirearm f, FVRTailSoundClass tailClass)
     {
-        FVRFirearmAudioSet AudioClipSet = f.AudioClipSet;
         if (PlaysTail)
         {
             f.PlayShotTail(FVRTailSoundClass.Suppressed, FVRSoundEnvironment.Reverb_detailed, 1);

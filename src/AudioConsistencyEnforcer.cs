@@ -9,7 +9,6 @@
  */
 using UnityEngine;
 using FistVR;
-using System.Linq;
 
 /// <summary>
 /// Keeps the handling sounds of the firearm's active audio set identical to those of its initial audio set.

@@ -12,7 +12,7 @@ using UnityEngine;
 using FistVR;
 
 /// <summary>
-/// Allows for the magazine to dump cartidges out of the feedport.
+/// Allows for the magazine to dump cartridges out of the feedport.
 /// </summary>
 public class BoltActionInternalMagDump : FVRInteractiveObject
 {

@@ -110,7 +110,7 @@ public class ModularMeshToggleAddon : MonoBehaviour, IPartFireArmRequirement
                 // Restore original state
                 if (EnableDebugLogging)
                 {
-                    Debug.Log($"[ModularMeshToggleAddon] Swapping away - Restoring cached meshes/GameObjects.");
+                    Debug.Log("[ModularMeshToggleAddon] Swapping away - Restoring cached meshes/GameObjects.");
                 }
 
                 // When no firearm was assigned, the lists are left untouched and only the

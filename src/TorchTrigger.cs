@@ -3,7 +3,6 @@
  * torch.
  */
 using UnityEngine;
-using FistVR;
 
 public class TorchTrigger : MonoBehaviour
 {
